@@ -37,7 +37,7 @@ namespace Ixvevio.GevServer.Tests
                 server.Nodes.Add(width);
 
                 server.Nodes.Clear();
-                Assert.Equal(0, server.Nodes.Count);
+                Assert.Empty(server.Nodes);
                 Assert.Throws<KeyNotFoundException>(() => server.Nodes["Height"]);
             }
         }

@@ -51,6 +51,9 @@ typedef struct GSNode
 void gs_lock(void);
 void gs_unlock(void);
 
+/* Returns the result of a call made under the lock. */
+#define LOCKED(call) do { gs_lock(); int res_ = (call); gs_unlock(); return res_; } while (0)
+
 /* Sets the calling thread's last error message and returns -1. */
 int gs_fail(const char *fmt, ...);
 

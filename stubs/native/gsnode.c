@@ -6,8 +6,6 @@
 #include <arv.h>
 #include "gs.h"
 
-#define LOCKED(call) do { gs_lock(); int res_ = (call); gs_unlock(); return res_; } while (0)
-
 /* ---- lists ---- */
 
 int gs_list_find_key(GSNodes *list, const char *key)

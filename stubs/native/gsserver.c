@@ -17,8 +17,6 @@
 #include <sys/socket.h>
 #include "gs.h"
 
-#define LOCKED(call) do { gs_lock(); int res_ = (call); gs_unlock(); return res_; } while (0)
-
 enum { EV_CONNECTED, EV_DISCONNECTED, EV_ACQUISITIONSTART, EV_ACQUISITIONSTOP, EV_IMAGESNAPPED, EV_COUNT };
 enum { GVCP_PORT = 3956, REG_CCP = 0x0A00, REG_STREAM_PORT = 0x0D00, GVSP_CHUNK = 1400 };
 enum { ST_NOT_IMPLEMENTED = 0x8001, ST_INVALID_ADDRESS = 0x8003, ST_ACCESS_DENIED = 0x8006 };
