@@ -545,12 +545,10 @@ namespace Ixvevio.GevServer
             if (Disposed) throw new ObjectDisposedException("GevServer");
             if (LocalEndpoint != null) throw new InvalidOperationException("GEV Server must not be running to be started");
             if (localEndpoint.Address.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork) throw new ArgumentException("IP address must be an IPv4 address", "localEndpoint");
-            // IPEndPoint limits Port to 0..65535, so the ushort cast loses nothing.
-            int ret = _GSStartIPv4(Handle, IPAddress.HostToNetworkOrder((int)localEndpoint.Address.Address), (ushort)localEndpoint.Port);
+            // IPEndPoint limits Port to 0..65535, so the ushort cast loses nothing. Port 0 stands
+            // for the default port, which is what the native side is given then.
+            int ret = _GSStartIPv4(Handle, IPAddress.HostToNetworkOrder((int)localEndpoint.Address.Address), (ushort)(localEndpoint.Port == 0 ? GVCPPORT : localEndpoint.Port));
             if (ret < 0) throw GevServerException.FromLastError(ret);
-            // On ANSI C level specific port 0 has no effect and the non-zero port is used
-            // GS class will change this behavior, and we have to store the default port value here...
-            if (LocalEndpoint.Port == 0) LocalEndpoint.Port = GVCPPORT;
         }
 
         /// <summary>

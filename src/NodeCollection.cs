@@ -17,11 +17,12 @@ namespace Ixvevio.GevServer
         {
             get
             {
-                if (!_node.IsAlive)
+                INode node = (INode)_node.Target;
+                if (node == null)
                 {
                     throw new System.ObjectDisposedException(_node.ToString());
                 }
-                return (INode)_node.Target;
+                return node;
             }
         }
         protected System.IntPtr Handle
@@ -189,6 +190,20 @@ namespace Ixvevio.GevServer
             }
             set
             {
+                // The native list only appends: the new node is added there and the old one
+                // removed, so it holds the same nodes as the managed list, the new one last.
+                _NODE old = _nodes[index];
+                int ret = NodeListPInvoke._GSNAddNode(Handle, ListType, value.Handle);
+                if (ret < 0)
+                {
+                    throw GevServerException.FromLastError(ret);
+                }
+                ret = NodeListPInvoke._GSNRemoveNode(Handle, ListType, old.Handle);
+                if (ret < 0)
+                {
+                    NodeListPInvoke._GSNRemoveNode(Handle, ListType, value.Handle);
+                    throw GevServerException.FromLastError(ret);
+                }
                 _nodes[index] = value;
             }
         }

@@ -29,9 +29,10 @@ namespace Ixvevio.GevServer
             {
                 // A collected parent surfaces as ObjectDisposedException. Every later native call
                 // that goes through Handle fails the same way.
-                if (_node.IsAlive)
+                INode node = _node.Target as INode;
+                if (node != null)
                 {
-                    return _node.Target as INode;
+                    return node;
                 }
                 throw new ObjectDisposedException(_node.ToString());
             }

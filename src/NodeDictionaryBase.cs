@@ -131,8 +131,9 @@ namespace Ixvevio.GevServer
         }
 
         /// <summary>
-        /// Each key goes to the subclass Remove while the key collection is being walked; a Remove
-        /// that changes Nodes makes the Dictionary enumerator throw.
+        /// Each key goes to the subclass Remove while the key collection is being walked; the
+        /// subclasses' Remove only takes entries out of Nodes, which leaves the Dictionary
+        /// enumerator valid.
         /// </summary>
         public void Clear()
         {
@@ -223,11 +224,12 @@ namespace Ixvevio.GevServer
                 get
                 {
                     var val = (KeyValuePair<string, WeakReference>)_enumerator.Current;
-                    if (!val.Value.IsAlive)
+                    Node node = val.Value.Target as Node;
+                    if (node == null)
                     {
                         throw new System.ObjectDisposedException("Node");
                     }
-                    return new KeyValuePair<string, Node>(val.Key, (val.Value.Target as Node));
+                    return new KeyValuePair<string, Node>(val.Key, node);
                 }
             }
 
@@ -261,11 +263,12 @@ namespace Ixvevio.GevServer
                 get
                 {
                     var val = _enumerator.Current;
-                    if (!val.Value.IsAlive)
+                    object node = val.Value.Target;
+                    if (node == null)
                     {
                         throw new ObjectDisposedException("Node");
                     }
-                    return new KeyValuePair<string, _NODE>(val.Key, (_NODE)val.Value.Target);
+                    return new KeyValuePair<string, _NODE>(val.Key, (_NODE)node);
                 }
             }
 
@@ -278,11 +281,12 @@ namespace Ixvevio.GevServer
                 get
                 {
                     var val = _enumerator.Current;
-                    if (!val.Value.IsAlive)
+                    object node = val.Value.Target;
+                    if (node == null)
                     {
                         throw new ObjectDisposedException("Node");
                     }
-                    return new KeyValuePair<string, _NODE>(val.Key, (_NODE)val.Value.Target);
+                    return new KeyValuePair<string, _NODE>(val.Key, (_NODE)node);
                 }
             }
 

@@ -24,9 +24,10 @@ namespace Ixvevio.GevServer
         {
             get
             {
-                if (_server.IsAlive)
+                GevServer server = _server.Target as GevServer;
+                if (server != null)
                 {
-                    return _server.Target as GevServer;
+                    return server;
                 }
                 throw new ObjectDisposedException("Server");
             }
@@ -296,8 +297,17 @@ namespace Ixvevio.GevServer
         /// <returns>True if the node successful removed. Otherwise False</returns>
         public override bool Remove(string key)
         {
-            // Get may first load the node from the native map before it is removed.
-            Node node = (Node)Get(key);
+            // Get may first load the node from the native map before it is removed. A name known
+            // to neither side is not removed.
+            Node node;
+            try
+            {
+                node = (Node)Get(key);
+            }
+            catch (KeyNotFoundException)
+            {
+                return false;
+            }
             int res = _GSRemoveNode(Server.Handle, node.Handle);
             if (res < 0)
             {

@@ -150,6 +150,8 @@ namespace Ixvevio.GevServer.Tests
                 Assert.Equal(0x4120, register.Address);
                 register.AddressNodes.Remove(page);
                 Assert.Equal(0x4020, register.Address);
+                register.AddressNodes[0] = page;
+                Assert.Equal(0x4100, register.Address);
             }
         }
 

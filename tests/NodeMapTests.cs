@@ -20,6 +20,7 @@ namespace Ixvevio.GevServer.Tests
                 Assert.Throws<ArgumentException>(() => server.Nodes.Add("Other", new IntegerNode("Gain")));
                 Assert.Throws<InvalidOperationException>(() => server.Nodes.Add(new IntegerNode("Width")));
                 Assert.Throws<KeyNotFoundException>(() => server.Nodes["Unknown"]);
+                Assert.False(server.Nodes.Remove("Unknown"));
 
                 Assert.Same(width, server.Nodes["Width"]);
                 Assert.Same(height, server.Nodes.Get<IntegerNode>("Height"));
