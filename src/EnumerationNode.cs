@@ -395,11 +395,11 @@ namespace Ixvevio.GevServer
                 {
                     throw new ObjectDisposedException("Node");
                 }
-                return _selecetedNodes;
+                return _selectedNodes;
             }
-            private set { _selecetedNodes = value; }
+            private set { _selectedNodes = value; }
         }
-        private NodeCollection<INode> _selecetedNodes;
+        private NodeCollection<INode> _selectedNodes;
 
 
         #endregion

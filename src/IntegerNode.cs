@@ -9,7 +9,7 @@ namespace Ixvevio.GevServer
     /// </summary>
     public class IntegerNode : ValueNode, IIntegerNode
     {
-        NodeCollection<INode> _selecetedNodes;
+        NodeCollection<INode> _selectedNodes;
 
         /// <summary>
         /// Gets the value as unsigned 64 bit integer.
@@ -307,11 +307,11 @@ namespace Ixvevio.GevServer
                 {
                     throw new ObjectDisposedException("Node");
                 }
-                return _selecetedNodes;
+                return _selectedNodes;
             }
             private set
             {
-                _selecetedNodes = value;
+                _selectedNodes = value;
             }
         }
 

@@ -460,18 +460,18 @@ namespace Ixvevio.GevServer
                 }
 
                 // The 0 is never sent; every unlisted AccessMode throws in the default branch.
-                long value2 = 0;
+                long nativeMode = 0;
 
                 switch (value)
                 {
-                    case AccessMode.RW: value2 = 4; break;
-                    case AccessMode.WO: value2 = 3; break;
-                    case AccessMode.RO: value2 = 2; break;
-                    case AccessMode.None: value2 = -1; break;
+                    case AccessMode.RW: nativeMode = 4; break;
+                    case AccessMode.WO: nativeMode = 3; break;
+                    case AccessMode.RO: nativeMode = 2; break;
+                    case AccessMode.None: nativeMode = -1; break;
                     default: throw new ArgumentException("Invalid AccessMode");
                 }
 
-                int res = _GSNSetInfoAsInteger(Handle, NodeInfo.ImposedAccessMode, value2);
+                int res = _GSNSetInfoAsInteger(Handle, NodeInfo.ImposedAccessMode, nativeMode);
 
                 if (res < 0)
                 {

@@ -92,17 +92,17 @@ namespace Ixvevio.GevServer
                     throw GevServerException.FromLastError(ret);
                 }
                 _NODE owned = default(_NODE);
-                INode tmp = null;
+                INode registered = null;
                 // A node already registered with the server under the same name is reused, so
                 // there is a single managed wrapper per native node.
-                Node.Server.Nodes.TryGetValue(name, out tmp);
+                Node.Server.Nodes.TryGetValue(name, out registered);
                 System.IntPtr hChild = System.IntPtr.Zero;
                 NodeListPInvoke._GSNGetNode(hNode, _list, name, ref hChild);
                 // The server's wrapper is reused when it wraps the same handle, or when the native
                 // lookup returned no handle.
-                if (tmp != null && (tmp.Handle == hChild || hChild == System.IntPtr.Zero))
+                if (registered != null && (registered.Handle == hChild || hChild == System.IntPtr.Zero))
                 {
-                    owned = (_NODE)tmp;
+                    owned = (_NODE)registered;
                     // The temporary wrapper made from hChild is disposed at once; the server's
                     // wrapper is the one kept.
                     Ixvevio.GevServer.Node.FromHandle(hChild).Dispose();

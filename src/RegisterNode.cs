@@ -36,16 +36,16 @@ namespace Ixvevio.GevServer
                 if (Disposed)
                     throw new System.ObjectDisposedException("Node");
 
-                long ret;
+                long mode;
                 // A negative return code means failure; the native error text is then turned into
                 // an exception.
-                int code = Node._GSNGetInfoAsInteger(Handle, Node.NodeInfo.AccessMode, out ret);
+                int code = Node._GSNGetInfoAsInteger(Handle, Node.NodeInfo.AccessMode, out mode);
                 if (code < 0)
                     throw GevServerException.FromLastError(code);
 
                 // The library encodes access as 2 = RO, 3 = WO and 4 = RW; any other value is
                 // rejected instead of being mapped.
-                switch (ret)
+                switch (mode)
                 {
                     case 2L:
                         return AccessMode.RO;
