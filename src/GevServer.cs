@@ -263,7 +263,7 @@ namespace Ixvevio.GevServer
             // through the loop.
             try
             {
-                int count = ((IntPtr)_ILCount(list)).ToInt32();
+                int count = _ILCount(list).ToInt32();
                 // Zero or a negative count yields an empty array, not an exception.
                 if (count <= 0) return new LogicalInterface[0];
 

@@ -47,7 +47,7 @@ namespace Ixvevio.GevServer
             IntPtr length = IntPtr.Zero;
             // The first call passes a null buffer so the library reports the required length in
             // characters.
-            int dummy = GevServer._GSGetLastErrorString(IntPtr.Zero, ref length);
+            GevServer._GSGetLastErrorString(IntPtr.Zero, ref length);
             // A length of 0 or 1 leaves no room for text, so an exception without a message is
             // returned.
             if (length.ToInt32() <= 1)
@@ -55,7 +55,7 @@ namespace Ixvevio.GevServer
 
             StringBuilder message = new StringBuilder(length.ToInt32());
             // The second call fills a buffer of exactly the reported size.
-            dummy = GevServer._GSGetLastErrorString(message, ref length);
+            GevServer._GSGetLastErrorString(message, ref length);
 
             return new GevServerException(message.ToString(), code);
         }

@@ -55,7 +55,7 @@ namespace Ixvevio.GevServer
         /// Setting the server must come before filling the list, because FillListFromNode clears
         /// and returns early while the node has no server.
         /// </summary>
-        public override Ixvevio.GevServer.GevServer Server
+        public override GevServer Server
         {
             get
             {
@@ -222,7 +222,7 @@ namespace Ixvevio.GevServer
                     throw GevServerException.FromLastError(ret);
                 }
                 // Any non-zero sign value reads as signed; writing always stores 1 or 0.
-                return val == 0 ? false : true;
+                return val != 0;
             }
             set
             {

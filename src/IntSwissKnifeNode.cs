@@ -26,7 +26,7 @@ namespace Ixvevio.GevServer
             {
                 throw new System.InvalidCastException("Handle is not an IntSwissKnife node.");
             }
-            _intCore = new Ixvevio.GevServer.SwissKnifeCore<Ixvevio.GevServer.IInteger>(this);
+            _intCore = new SwissKnifeCore<IInteger>(this);
         }
         public IntSwissKnifeNode(string nodeName)
             : this(_CreateGSIntSwissKnifeNode(nodeName, Namespace.Custom))

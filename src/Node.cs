@@ -667,7 +667,7 @@ namespace Ixvevio.GevServer
 
             // A temporary wrapper exists only to read the linked node's name. Leaving the using
             // block passes that handle to GevServer._ReleaseObject.
-            using (var valueNode = new DefaultNode(value) as INode)
+            using (var valueNode = new DefaultNode(value))
             {
                 // Returns the instance already held by the server's collection, not a new wrapper,
                 // so events and state stay on one object per node.
